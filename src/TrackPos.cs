@@ -41,9 +41,15 @@ namespace TrackPos
         }
 
         /// <summary>
-        /// Only the event handler is detached; the form is not closed here.
+        /// Detaches the event handler and closes the form, disposing it and its bitmaps.
         /// </summary>
-        public override void Dispose() => BveHacker.ScenarioCreated -= OnScenarioCreated;
+        public override void Dispose()
+        {
+            BveHacker.ScenarioCreated -= OnScenarioCreated;
+            form.Dispose();
+            form.bmp_plane?.Dispose();
+            form.bmp_vert?.Dispose();
+        }
 
         public override TickResult Tick(TimeSpan elapsed)
         {
@@ -58,7 +64,9 @@ namespace TrackPos
                 // the curvature is read.
                 var trackCurve = (Curve)myTrack.Curves.GoToAndGetCurrent(userVehicleLoc.Location);
                 trackPlot.setVehiclePos(trackPos[0], trackPos[1], trackPos[2], userVehicleLoc.Location, trackCurve.Curvature);
+                form.bmp_plane.Dispose();
                 form.bmp_plane = trackPlot.drawVehiclePos();
+                form.bmp_vert.Dispose();
                 form.bmp_vert = trackPlot.drawVehiclePosVert();
                 form.Refresh();
                 ticsInterval = elapsed;
@@ -169,10 +177,10 @@ namespace TrackPos
                 magnif = 200 / (max_Z - min_Z);
             }
 
-            // Distance maps onto 200 px across and height onto 50 px; a perfectly flat line makes
-            // the height span zero and this factor infinite.
+            // Distance maps onto 200 px across and height onto 50 px; a perfectly flat line has no
+            // height span and is drawn at the bottom.
             magnif_vert_h = 200 / (max_dist - min_dist);
-            magnif_vert_v = 50 / (max_Y - min_Y);
+            magnif_vert_v = max_Y > min_Y ? 50 / (max_Y - min_Y) : 0;
         }
 
         public void getTrackPosList(List<List<double>> trackPosList_v)
@@ -198,7 +206,7 @@ namespace TrackPos
             foreach (var trackPos in trackPosList)
             {
                 //平面図描画
-                g.DrawLine(p1, (float)(first[3] * magnif) + 00, (float)(first[1] * magnif) + 100, (float)(trackPos[3] * magnif) + 00, (float)(trackPos[1] * magnif) + 100);
+                g.DrawLine(p1, (float)((first[3] - min_Z) * magnif) + 00, (float)((first[1] - center_X) * magnif) + 100, (float)((trackPos[3] - min_Z) * magnif) + 00, (float)((trackPos[1] - center_X) * magnif) + 100);
 
                 first = trackPos;
 
@@ -237,10 +245,10 @@ namespace TrackPos
             Font fnt = new Font("MS UI Gothic", 9);
 
             //平面図描画
-            g.DrawEllipse(p2, (float)(vehiclepos_Z * magnif) - 1, (float)(vehiclepos_X * magnif) + 100 - 1, 2, 2);
+            g.DrawEllipse(p2, (float)((vehiclepos_Z - min_Z) * magnif) - 1, (float)((vehiclepos_X - center_X) * magnif) + 100 - 1, 2, 2);
             // Radius is 1/curvature; on straight track curvature is 0 and this gives infinity. The
             // "#.#" format prints nothing for an exact 0, so KP is blank at the start.
-            g.DrawString(string.Format("KP: {0:#.#}\nR: {1:#.#}", vehiclepos_kp, (1 / vehiclepos_curvature)), fnt, Brushes.Black, (float)(vehiclepos_Z * magnif) - 1, (float)(vehiclepos_X * magnif) + 100 - 1);
+            g.DrawString(string.Format("KP: {0:#.#}\nR: {1:#.#}", vehiclepos_kp, (1 / vehiclepos_curvature)), fnt, Brushes.Black, (float)((vehiclepos_Z - min_Z) * magnif) - 1, (float)((vehiclepos_X - center_X) * magnif) + 100 - 1);
             p2.Dispose();
             fnt.Dispose();
             g.Dispose();

@@ -84,13 +84,27 @@ namespace TrackPos.Tests
         public void PlanIsScaledByTheXSpanWhenItIsTheWider()
         {
             // A quarter circle of 1000 m to the right, then straight along +X up to the last sample
-            // at 3550 m: the X span is 2979.2 m against 1000 m of Z.
-            Load("0 1000 5\n1570.8 0 5\n12575 0 0");
+            // at 3550 m: the X span is 2979.2 m against 1000 m of Z, its centre at 100 px.
+            var plugin = Load("0 1000 5\n1570.8 0 5\n12575 0 0");
             bveHacker.CreateScenario(scenario);
 
-            // The end of the curve, X = Z = 1000 m.
+            // The end of the curve, X = Z = 1000 m, 489.6 m short of the centre.
             double end = 1000 * 200 / 2979.2;
-            Assert.True(Near(Window().bmp_plane, end, 100 + end, Color.Blue));
+            Assert.True(Near(Window().bmp_plane, end, end, Color.Blue));
+
+            // The marker at the last sample stays inside the 255 px image.
+            scenario.LocationManager.Location = 3550;
+            plugin.Tick(TimeSpan.FromSeconds(1.1));
+            Assert.True(Near(Window().bmp_plane, end, 200, Color.Red));
+        }
+
+        [Fact]
+        public void FlatRouteDrawsItsProfileAtTheBottom()
+        {
+            Load("0 0 0\n12000 0 0");
+            bveHacker.CreateScenario(scenario);
+
+            Assert.True(Near(Window().bmp_vert, 1000 * Scale, 55, Color.Blue));
         }
     }
 }
