@@ -55,9 +55,8 @@ namespace TrackPos
         {
             tickelapsed += elapsed.Ticks;
 
-            // Ticks are 100 ns units, so 10,000,000 is one second; the marker updates about once a
-            // second, not every frame.
-            if(tickelapsed > 10000000)
+            // The marker updates about once a second, not every frame.
+            if(tickelapsed > TimeSpan.TicksPerSecond)
             {
                 var trackPos = myTrack.GetPosition(userVehicleLoc.Location);
                 // Curves.GoToAndGetCurrent moves the curve cursor to the vehicle location before
