@@ -83,9 +83,8 @@ namespace TrackPos
     {
         public Form2()
         {
-            Size WindowSize = new Size(260, 400);
             this.BackColor = SystemColors.Window;
-            this.Size = WindowSize;
+            this.Size = new Size(260, 400);
             this.Text = "TrackPos";
         }
         public Bitmap bmp_plane { get; set; }
