@@ -181,7 +181,7 @@ namespace TrackPos
             magnif_vert_v = max_Y > min_Y ? 50 / (max_Y - min_Y) : 0;
         }
 
-        public void getTrackPosList(List<List<double>> trackPosList_v)
+        public void setTrackPosList(List<List<double>> trackPosList_v)
         {
             trackPosList= trackPosList_v;
         }
