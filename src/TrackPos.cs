@@ -199,14 +199,14 @@ namespace TrackPos
             Graphics g = Graphics.FromImage(trackimg);
             Pen p1 = new Pen(Color.Blue, 1);
 
-            var first = trackPosList[0];
+            var previous = trackPosList[0];
 
             foreach (var trackPos in trackPosList)
             {
                 //平面図描画
-                g.DrawLine(p1, (float)((first[3] - min_Z) * magnif) + 00, (float)((first[1] - center_X) * magnif) + 100, (float)((trackPos[3] - min_Z) * magnif) + 00, (float)((trackPos[1] - center_X) * magnif) + 100);
+                g.DrawLine(p1, (float)((previous[3] - min_Z) * magnif) + 00, (float)((previous[1] - center_X) * magnif) + 100, (float)((trackPos[3] - min_Z) * magnif) + 00, (float)((trackPos[1] - center_X) * magnif) + 100);
 
-                first = trackPos;
+                previous = trackPos;
 
             }
             p1.Dispose();
@@ -218,14 +218,14 @@ namespace TrackPos
             Graphics g = Graphics.FromImage(trackimg_vert);
             Pen p1 = new Pen(Color.Blue, 1);
 
-            var first = trackPosList[0];
+            var previous = trackPosList[0];
 
             foreach (var trackPos in trackPosList)
             {
                 //縦断図描画
-                g.DrawLine(p1, (float)((first[0] - min_dist) * magnif_vert_h), (float)(55 - (first[2] - min_Y) * magnif_vert_v), (float)((trackPos[0] - min_dist) * magnif_vert_h), (float)(55 - (trackPos[2] - min_Y) * magnif_vert_v));
+                g.DrawLine(p1, (float)((previous[0] - min_dist) * magnif_vert_h), (float)(55 - (previous[2] - min_Y) * magnif_vert_v), (float)((trackPos[0] - min_dist) * magnif_vert_h), (float)(55 - (trackPos[2] - min_Y) * magnif_vert_v));
 
-                first = trackPos;
+                previous = trackPos;
 
             }
             p1.Dispose();
