@@ -204,7 +204,7 @@ namespace TrackPos
             foreach (var trackPos in trackPosList)
             {
                 //平面図描画
-                g.DrawLine(p1, (float)((previous[3] - min_Z) * magnif) + 00, (float)((previous[1] - center_X) * magnif) + 100, (float)((trackPos[3] - min_Z) * magnif) + 00, (float)((trackPos[1] - center_X) * magnif) + 100);
+                g.DrawLine(p1, (float)((previous[3] - min_Z) * magnif), (float)((previous[1] - center_X) * magnif) + 100, (float)((trackPos[3] - min_Z) * magnif), (float)((trackPos[1] - center_X) * magnif) + 100);
 
                 previous = trackPos;
 
